@@ -1,0 +1,82 @@
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace QSBFirmwareUpdater.Tests
+{
+    public class Form1Tests
+    {
+        [Fact]
+        public void StartShowsVersionInTitleAndTargetVersions()
+        {
+            using (FormRunner runner = new FormRunner())
+            {
+                Assert.EndsWith(" 3.7.0.14", runner.OnUi(() => runner.Form.Text));
+                Assert.Equal("14", runner.Find<Label>("lblUpdateQSBToVersion").Text);
+                Assert.Equal("3", runner.Find<Label>("lblUpdateEDIVIDEToVersion").Text);
+                Assert.Equal("7", runner.Find<Label>("lblUpdateEQUADToVersion").Text);
+                Assert.Contains("Scanning available COM ports...", runner.Log());
+            }
+        }
+
+        [Fact]
+        public void PluggedPortIsListedAndUnpluggedPortIsRemoved()
+        {
+            const string port = "/dev/ttyUSB91";
+            using (FormRunner runner = new FormRunner())
+            {
+                ComboBox ports = runner.Find<ComboBox>("cbPorts");
+                Assert.True(runner.OnUi(() => ports.Items.Contains(FormRunner.OtherPort)));
+                try
+                {
+                    FormRunner.MakeLink(port, "/dev/null");
+                    Assert.True(runner.WaitForLog("Added port: " + port));
+                    Assert.True(runner.OnUi(() => ports.Items.Contains(port)));
+                }
+                finally
+                {
+                    File.Delete(port);
+                }
+                Assert.True(runner.WaitForLog("Removed port: " + port));
+                Assert.False(runner.OnUi(() => ports.Items.Contains(port)));
+            }
+        }
+
+        [Fact]
+        public void ClearEmptiesTheLog()
+        {
+            using (FormRunner runner = new FormRunner())
+            {
+                Button clear = runner.Find<Button>("btnClearHistory");
+                runner.OnUi(() => { clear.PerformClick(); return 0; });
+                Assert.Empty(runner.Log());
+                Assert.False(runner.OnUi(() => clear.Enabled));
+            }
+        }
+
+        [Fact]
+        public void SettingsSavedOnCloseAreShownAtNextStart()
+        {
+            string firmwareFile = Path.GetTempFileName();
+            try
+            {
+                using (FormRunner runner = new FormRunner())
+                {
+                    TextBox file = runner.Find<TextBox>("txtFirmwareFile");
+                    RadioButton embedded = runner.Find<RadioButton>("optUpgradeFirmwareFromEmbeddedQSBFile");
+                    runner.OnUi(() => { file.Text = firmwareFile; embedded.Checked = true; return 0; });
+                }
+                Properties.Settings.Default.Reload();
+                using (FormRunner runner = new FormRunner())
+                {
+                    Assert.Equal(firmwareFile, runner.Find<TextBox>("txtFirmwareFile").Text);
+                    Assert.True(runner.Find<RadioButton>("optUpgradeFirmwareFromEmbeddedQSBFile").Checked);
+                }
+            }
+            finally
+            {
+                File.Delete(firmwareFile);
+            }
+        }
+    }
+}
