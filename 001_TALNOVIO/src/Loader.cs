@@ -191,11 +191,16 @@ namespace TALNOVIO
                 mPort.ReadTimeout = 0;
                 mPort.Open();
                 mPort.WriteTimeout = (System.IO.Ports.SerialPort.InfiniteTimeout);
-                mPort.ReceivedBytesThreshold = 1;
+                // Mono's SerialPort does not implement these two (NotImplementedException); its
+                // defaults serve there.
+                if (Type.GetType("Mono.Runtime") == null)
+                {
+                    mPort.ReceivedBytesThreshold = 1;
+                    mPort.ParityReplace = 0xFF;
+                }
                 mPort.BaudRate = 9600;
                 mPort.Parity = Parity.Even;
                 mPort.StopBits = StopBits.One;
-                mPort.ParityReplace = 0xFF;
                 mPort.Handshake = Handshake.None;
                 mPort.RtsEnable = true;
                 mPort.DtrEnable = true;

@@ -242,60 +242,63 @@ namespace QSBFirmwareUpdater
     /// </summary>
     private int mSerialNumber;
 
+    // The configuration fields are static: the QSB that reconnects after a firmware update writes
+    // back what the one before it read.
+
     /// <summary>
     /// Quadrature encoder counter mode of operation register
     /// </summary>
-    private uint mMode;
+    private static uint mMode;
 
     /// <summary>
     /// Digital input/output configuration
     /// </summary>
-    private uint mIOConfiguration;
+    private static uint mIOConfiguration;
 
     /// <summary>
     /// Counter mode 0 - lower 16-bit counter configuration
     /// </summary>
-    private uint mCounterMode0;
+    private static uint mCounterMode0;
 
     /// <summary>
     /// Counter mode 1 - upper 16-bit counter configuration
     /// </summary>
-    private uint mCounterMode1;
+    private static uint mCounterMode1;
 
     /// <summary>
     /// Preset match count
     /// </summary>
-    private uint mPresetMatch;
+    private static uint mPresetMatch;
 
     /// <summary>
     /// Preset match threshold
     /// </summary>
-    private uint mThreshold;
+    private static uint mThreshold;
 
     /// <summary>
     /// Time interval between measurements
     /// </summary>
-    private uint mIntervalRate;
+    private static uint mIntervalRate;
 
     /// <summary>
     /// Motor toggle rate
     /// </summary>
-    private uint mStepRate;
+    private static uint mStepRate;
 
     /// <summary>
     /// Motor ramp up rate
     /// </summary>
-    private uint mAcceleration;
+    private static uint mAcceleration;
 
     /// <summary>
     /// Steps motor to take
     /// </summary>
-    private uint mStepsToMove;
+    private static uint mStepsToMove;
 
     /// <summary>
     /// Jog rate
     /// </summary>
-    private uint mJogRate;
+    private static uint mJogRate;
 
     /// <summary>
     /// Updating state of this device
