@@ -447,10 +447,9 @@ namespace TALNOVIO
                 {
                     // address must be even
                     addr--;
-                    // Block copy within the same array handles overlap, so this moves the data
-                    // toward index 0. That leaves index 0 free for the pad. The shift goes the
-                    // opposite way to the address change.
-                    Buffer.BlockCopy(blkout, 1, blkout, 0, len);
+                    // Block copy within the same array handles overlap, so this moves the data up
+                    // one index, leaving index 0 free for the pad.
+                    Buffer.BlockCopy(blkout, 0, blkout, 1, len);
                     blkout[0] = 0xFF;
                     len++;
                 }
@@ -537,6 +536,7 @@ namespace TALNOVIO
             catch (Exception ex)
             {
                 LogMessage("Faied to open input file " + filename + ": " + ex.Message, ERR_FILE_OPEN);
+                sessionError = ERR_FILE_OPEN;
             }
 
             return sessionError;

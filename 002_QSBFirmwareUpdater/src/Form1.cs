@@ -483,9 +483,9 @@ namespace QSBFirmwareUpdater
             }
             else if (optUpgradeFirmwareFromEmbeddedEQUADFile.Checked)
             {
-                // Built from the third assembly version part padded to two digits, e.g. 7 becomes
-                // QSB_EQUAD_firmware_07.txt.
-                firmware = "Embedded QSB_EQUAD_firmware_" + tmp[2].PadLeft(2, '0') + ".txt";
+                // Built from the second assembly version part, the one shown, padded to two digits,
+                // e.g. 7 becomes QSB_EQUAD_firmware_07.txt.
+                firmware = "Embedded QSB_EQUAD_firmware_" + tmp[1].PadLeft(2, '0') + ".txt";
             }
 
             if (MessageBox.Show(this, "Click OK to proceed with updating QSB firmware.\n\nSource File: " + firmware +
@@ -931,9 +931,9 @@ namespace QSBFirmwareUpdater
                             version = Application.ProductVersion.Split('.');
 
                             lblUpdateQSBToVersion.Text = version[3];
-                            // The letter is offset from 'D' by the returned value, e.g. 2 gives
-                            // 'F'.
-                            lblPCBVersion.Text = Convert.ToChar('D' + mPCBVersion).ToString();
+                            // The letter is offset from 'B' by the returned value, e.g. 2 gives
+                            // 'D'.
+                            lblPCBVersion.Text = Convert.ToChar('B' + mPCBVersion).ToString();
                         }
                     }
                 }

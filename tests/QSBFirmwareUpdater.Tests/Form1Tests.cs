@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -76,6 +78,41 @@ namespace QSBFirmwareUpdater.Tests
             finally
             {
                 File.Delete(firmwareFile);
+            }
+        }
+    
+        [Fact]
+        public void SelectedPortShowsThePCBVersionOfItsStrapPins()
+        {
+            Environment.SetEnvironmentVariable("FTDI_PIN_STATES", "06");
+            using (FormRunner runner = new FormRunner())
+            {
+                ComboBox ports = runner.Find<ComboBox>("cbPorts");
+                runner.OnUi(() => ports.SelectedItem = FormRunner.OtherPort);
+                Assert.Equal("D", runner.Find<Label>("lblPCBVersion").Text);
+            }
+        }
+
+        [Fact]
+        public void UpdateToTheEmbeddedEQUADImage()
+        {
+            const string port = "/dev/ttyUSB92";
+            FieldInfo board = typeof(Form1).GetField("mQSB", BindingFlags.Instance | BindingFlags.NonPublic);
+            using (new Board(port, "QSB-M", "0007B40B"))
+            using (FormRunner runner = new FormRunner())
+            using (new DataPump(() => (QSB)board.GetValue(runner.Form)))
+            {
+                ComboBox ports = runner.Find<ComboBox>("cbPorts");
+                RadioButton equad = runner.Find<RadioButton>("optUpgradeFirmwareFromEmbeddedEQUADFile");
+                Button update = runner.Find<Button>("btnDownloadFirmware");
+                runner.OnUi(() => ports.SelectedItem = port);
+                Assert.Equal("11", runner.Find<Label>("lblVersion").Text);
+                runner.OnUi(() => equad.Checked = true);
+
+                runner.Form.BeginInvoke(new MethodInvoker(update.PerformClick));
+                runner.Answer("Update QSB Firmware", DialogResult.OK);
+                Assert.True(runner.WaitForLog("Successfully downloaded firmware.", 30000), string.Join("\n", runner.Log()));
+                Assert.Equal("7", runner.Find<Label>("lblVersion").Text);
             }
         }
     }

@@ -53,6 +53,22 @@ namespace QSBFirmwareUpdater.Tests
             return (T)Form.Invoke(function);
         }
 
+        /// <summary>
+        /// Answers the message box titled caption once it shows.
+        /// </summary>
+        public void Answer(string caption, DialogResult answer)
+        {
+            DateTime timeout = DateTime.Now.AddSeconds(10);
+            Form box = null;
+            while (box == null && DateTime.Now < timeout)
+            {
+                Thread.Sleep(50);
+                box = OnUi(() => Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Text == caption));
+            }
+            Assert.NotNull(box);
+            OnUi(() => box.DialogResult = answer);
+        }
+
         public T Find<T>(string name) where T : Control
         {
             return OnUi(() => (T)Form.Controls.Find(name, true).Single());

@@ -52,6 +52,16 @@ namespace QSBFirmwareUpdater.Tests
         }
 
         [Fact]
+        public void DownloadToAnOddAddressPadsTheWordBefore()
+        {
+            using (Board board = new Board(Port, "QSB-M", "0007B40B"))
+            {
+                Assert.Equal(0, Download(Image("@1001\n11 22 33\nq\n")));
+                Assert.Equal(new byte[] { 0xFF, 0x11, 0x22, 0x33, 0xFF }, board.Flash().Skip(0x1000).Take(5));
+            }
+        }
+
+        [Fact]
         public void DownloadWithNothingAnsweringFails()
         {
             // A pseudo-terminal master opens as a port, and nothing is on its other side.
@@ -75,6 +85,17 @@ namespace QSBFirmwareUpdater.Tests
                 Assert.NotEqual(0, Download(Image("@F000\n0E ZZ\nq\n")));
             }
             Assert.Contains(mLog, message => message.StartsWith("Error in programTIText(): "));
+        }
+
+        [Fact]
+        public void DownloadOfAMissingFileFails()
+        {
+            string fileName = Path.Combine(Path.GetTempPath(), "missing-firmware.txt");
+            using (new Board(Port, "QSB-M", "0007B40B"))
+            {
+                Assert.NotEqual(0, Download(fileName));
+            }
+            Assert.Contains("ERROR: Unable to open input file " + fileName + "!", mLog);
         }
     }
 }
