@@ -36,8 +36,8 @@ namespace QSBDevice
     private readonly string mModel;
     private readonly string mDumpFile;
     private readonly byte[] mFlash = new byte[0x10000];
-    private uint[] mRegisters = new uint[REGISTER_COUNT];
-    private uint[] mSavedRegisters = new uint[REGISTER_COUNT];
+    private uint[] mRegisters;
+    private uint[] mSavedRegisters;
     private int mSerialNumber;
     private int mProductType;
     private int mMaster = -1;
@@ -54,13 +54,25 @@ namespace QSBDevice
     {
       mModel = model;
       mDumpFile = dumpFile;
+      Erase();
       mSerialNumber = (int)(serialProductVersion >> 12);
       mProductType = (int)((serialProductVersion >> 8) & 0x0F);
+      mFlash[0xF000] = (byte)serialProductVersion;
+    }
+
+    /// <summary>
+    /// Mass erase: the flash to FF, with the serial number, product type and registers it holds.
+    /// </summary>
+    private void Erase()
+    {
       for (int address = 0; address < mFlash.Length; address++)
       {
         mFlash[address] = 0xFF;
       }
-      mFlash[0xF000] = (byte)serialProductVersion;
+      mSerialNumber = 0;
+      mProductType = 0;
+      mRegisters = new uint[REGISTER_COUNT];
+      mSavedRegisters = new uint[REGISTER_COUNT];
     }
 
     public void Run(string link, Func<bool> stop)
@@ -257,14 +269,7 @@ namespace QSBDevice
       switch (frame[1])
       {
         case BSL_MERAS:
-          for (int index = 0; index < mFlash.Length; index++)
-          {
-            mFlash[index] = 0xFF;
-          }
-          mSerialNumber = 0;
-          mProductType = 0;
-          mRegisters = new uint[REGISTER_COUNT];
-          mSavedRegisters = new uint[REGISTER_COUNT];
+          Erase();
           return true;
         case BSL_TXPWORD:
           mUnlocked = dataLength == 32;

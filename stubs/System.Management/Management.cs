@@ -84,8 +84,7 @@ namespace System.Management
     public void Start()
     {
       mPorts = SerialPort.GetPortNames();
-      TimeSpan interval = mQuery.WithinInterval > TimeSpan.Zero ? mQuery.WithinInterval : TimeSpan.FromSeconds(1);
-      mTimer = new Timer(Poll, null, interval, interval);
+      mTimer = new Timer(Poll, null, mQuery.WithinInterval, mQuery.WithinInterval);
     }
 
     public void Stop()
