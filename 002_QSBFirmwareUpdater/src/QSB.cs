@@ -320,6 +320,11 @@ namespace QSBFirmwareUpdater
     /// </summary>
     private FTDI mMyFTDI;
 
+    /// <summary>
+    /// Under Mono, which never raises DataReceived, polls the port for arriving bytes instead.
+    /// </summary>
+    private System.Threading.Timer mReceivePoll;
+
     #endregion
     
     #region Properties
@@ -385,9 +390,33 @@ namespace QSBFirmwareUpdater
 
       // Runs on a thread-pool thread, not the UI thread, which is why the buffer is locked.
       DataReceived += new SerialDataReceivedEventHandler(OnDataReceived);
+
+      if (Type.GetType("Mono.Runtime") != null)
+      {
+        mReceivePoll = new System.Threading.Timer(PollReceived, null, 5, 5);
+      }
     }
 
     #endregion
+
+    /// <summary>
+    /// Hands waiting bytes to OnDataReceived as the event would. It stays idle while the port is
+    /// closed, so it outlives Close and serves the next Open.
+    /// </summary>
+    private void PollReceived(object state)
+    {
+      try
+      {
+        if (IsOpen && BytesToRead > 0)
+        {
+          OnDataReceived(this, null);
+        }
+      }
+      catch (Exception)
+      {
+        // The port closed between the check and the read; the next tick finds it closed.
+      }
+    }
 
     /// <summary>
     /// Callback for data received.

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -97,10 +96,8 @@ namespace QSBFirmwareUpdater.Tests
         public void UpdateToTheEmbeddedEQUADImage()
         {
             const string port = "/dev/ttyUSB92";
-            FieldInfo board = typeof(Form1).GetField("mQSB", BindingFlags.Instance | BindingFlags.NonPublic);
             using (new Board(port, "QSB-M", "0007B40B"))
             using (FormRunner runner = new FormRunner())
-            using (new DataPump(() => (QSB)board.GetValue(runner.Form)))
             {
                 ComboBox ports = runner.Find<ComboBox>("cbPorts");
                 RadioButton equad = runner.Find<RadioButton>("optUpgradeFirmwareFromEmbeddedEQUADFile");

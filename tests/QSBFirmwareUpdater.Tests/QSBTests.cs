@@ -37,7 +37,6 @@ namespace QSBFirmwareUpdater.Tests
         {
             using (new Board(Port, "QSB-M", "0007B40B"))
             using (QSB qsb = new QSB(null) { PortName = Port })
-            using (new DataPump(() => qsb))
             {
                 qsb.Connect();
                 Assert.Equal("QSB-M", qsb.Model);
@@ -52,7 +51,6 @@ namespace QSBFirmwareUpdater.Tests
         {
             using (new Board(Port, "QSB-M", "0007B40B"))
             using (QSB qsb = new QSB(null) { PortName = Port })
-            using (new DataPump(() => qsb))
             {
                 qsb.Connect();
                 uint[] configuration = SetConfiguration(qsb);
@@ -75,8 +73,7 @@ namespace QSBFirmwareUpdater.Tests
             using (new Board(Port, "QSB-M", "0007B40B"))
             {
                 QSB qsb = new QSB(null) { PortName = Port };
-                using (new DataPump(() => qsb))
-                {
+                    {
                     qsb.Connect();
                     uint[] configuration = SetConfiguration(qsb);
                     uint version = qsb.ReadRegister(QSB.Register.Version);
