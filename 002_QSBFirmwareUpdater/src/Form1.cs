@@ -513,8 +513,8 @@ namespace QSBFirmwareUpdater
 
                     // attempt to retrieve current version....
                     uint version = (mQSB.IsOpen) ? mQSB.ReadRegister(QSB.Register.Version) : 0;
-                    // Set only in the branch for a board reporting version 0, and that branch ends
-                    // without downloading.
+                    // Set for a board reporting version 0; its download goes on with the product
+                    // and serial number the user gives, and settings are not written back to it.
                     bool unconfiguredBoard = false;
 
                     // if not connected or the version is zero...
@@ -523,6 +523,10 @@ namespace QSBFirmwareUpdater
                         // board is in an unknown state, ask the user to identify the product and serial number.
                         version = mQSB.PromptUserForProductAndSerialNumber();
                         unconfiguredBoard = true;
+                    }
+
+                    if (version == 0)
+                    {
                         Log("Unable to determine Model and Serial Number. Firmware update canceled.");
                     }
                     else
@@ -807,7 +811,7 @@ namespace QSBFirmwareUpdater
             else
             {
                 // enable or disable objects as needed
-                grpDownload.Enabled = (mQSB != null && mQSB.IsOpen);
+                grpDownload.Enabled = mEnableDownloadOverride || (mQSB != null && mQSB.IsOpen);
 
                 // The path controls follow the embedded QSB option alone, so the EDIVIDE and EQUAD
                 // options leave them enabled.

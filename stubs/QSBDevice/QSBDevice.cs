@@ -3,7 +3,9 @@
 // the board's work on it: the reset banner each time the port is opened, the register protocol,
 // and the MSP430 bootstrap loader over a 64 KiB flash. An opening is seen through inotify, since
 // the master reports no hang-up before the slave's first opening; a closing is the master's
-// hang-up. Ctrl+C (SIGINT) or SIGTERM ends it and removes the link.
+// hang-up. A flash holding no firmware (FFh at F000, e.g. serial-product-version 000000FF) sends
+// no banner and answers no register command; only its bootstrap loader answers.
+// Ctrl+C (SIGINT) or SIGTERM ends it and removes the link.
 // Usage: QSBDevice <link> <model> <serial-product-version, 8 hex digits> [<flash dump file>]
 using System;
 using System.Collections.Generic;
@@ -137,8 +139,8 @@ namespace QSBDevice
     }
 
     /// <summary>
-    /// Opening the port resets the board: the saved configuration is loaded and the banner
-    /// follows about 200 ms later.
+    /// Opening the port resets the board: the saved configuration is loaded and the banner of
+    /// its firmware, if any, follows about 200 ms later.
     /// </summary>
     private void Opened()
     {
@@ -147,7 +149,7 @@ namespace QSBDevice
       mLine.Length = 0;
       mBootLoader = false;
       mFrame = null;
-      mBannerDue = DateTime.Now.AddMilliseconds(200);
+      mBannerDue = mFlash[0xF000] == 0xFF ? DateTime.MaxValue : DateTime.Now.AddMilliseconds(200);
     }
 
     private void Closed()
@@ -189,7 +191,7 @@ namespace QSBDevice
     {
       int register;
       uint value;
-      if (line.Length < 3 || !int.TryParse(line.Substring(1, 2), NumberStyles.HexNumber, null, out register) ||
+      if (mFlash[0xF000] == 0xFF || line.Length < 3 || !int.TryParse(line.Substring(1, 2), NumberStyles.HexNumber, null, out register) ||
           register >= REGISTER_COUNT)
       {
         return;

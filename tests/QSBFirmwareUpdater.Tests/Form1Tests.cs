@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -110,6 +111,34 @@ namespace QSBFirmwareUpdater.Tests
                 runner.Answer("Update QSB Firmware", DialogResult.OK);
                 Assert.True(runner.WaitForLog("Successfully downloaded firmware.", 30000), string.Join("\n", runner.Log()));
                 Assert.Equal("7", runner.Find<Label>("lblVersion").Text);
+            }
+        }
+
+        [Fact]
+        public void CtrlOverrideUpdatesABoardWithoutFirmware()
+        {
+            const string port = "/dev/ttyUSB95";
+            MethodInfo onKeyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
+            using (new Board(port, "QSB-M", "000000FF"))
+            using (FormRunner runner = new FormRunner())
+            {
+                ComboBox ports = runner.Find<ComboBox>("cbPorts");
+                Button update = runner.Find<Button>("btnDownloadFirmware");
+                runner.OnUi(() => onKeyDown.Invoke(runner.Form, new object[] { new KeyEventArgs(Keys.Control | Keys.ControlKey) }));
+                runner.OnUi(() => ports.SelectedItem = port);
+                Assert.Contains("Firmware download override has been enabled.", runner.Log());
+
+                runner.Form.BeginInvoke(new MethodInvoker(update.PerformClick));
+                runner.Answer("Update QSB Firmware", DialogResult.OK);
+                runner.Answer("Product Type and Serial Number", DialogResult.OK, dialog =>
+                {
+                    ((NumericUpDown)dialog.Controls.Find("numSerialNumber", true)[0]).Value = 789;
+                    ((NumericUpDown)dialog.Controls.Find("numProductType", true)[0]).Value = 4;
+                });
+                Assert.True(runner.WaitForLog("QSB-M device with serial number 789 has been updated.", 60000), string.Join("\n", runner.Log()));
+                Assert.Contains("Successfully downloaded firmware.", runner.Log());
+                Assert.Equal("789", runner.Find<Label>("lblSerialNumber").Text);
+                Assert.Equal("14", runner.Find<Label>("lblVersion").Text);
             }
         }
     }

@@ -54,11 +54,11 @@ namespace QSBFirmwareUpdater.Tests
         }
 
         /// <summary>
-        /// Answers the message box titled caption once it shows.
+        /// Answers the dialog titled caption once it shows, after fill has filled it in.
         /// </summary>
-        public void Answer(string caption, DialogResult answer)
+        public void Answer(string caption, DialogResult answer, Action<Form> fill = null)
         {
-            DateTime timeout = DateTime.Now.AddSeconds(10);
+            DateTime timeout = DateTime.Now.AddSeconds(30);
             Form box = null;
             while (box == null && DateTime.Now < timeout)
             {
@@ -66,6 +66,10 @@ namespace QSBFirmwareUpdater.Tests
                 box = OnUi(() => Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Text == caption));
             }
             Assert.NotNull(box);
+            if (fill != null)
+            {
+                OnUi(() => { fill(box); return box; });
+            }
             OnUi(() => box.DialogResult = answer);
         }
 
