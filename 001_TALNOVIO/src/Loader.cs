@@ -131,18 +131,27 @@ namespace TALNOVIO
             int error = 0;
             mFileName = "Embedded Resource File";
             error = InitComm(portName);
-            if(error == 0)
+            try
             {
-                bslReset(true);
-                mTimeStarts = DateTime.Now;
-                error = MassErase();
                 if(error == 0)
-                {                
-                    error = txPasswd(mPasswordFileName);
+                {
+                    bslReset(true);
+                    mTimeStarts = DateTime.Now;
+                    error = MassErase();
                     if(error == 0)
-                        error = programTIText(infile, ACTION_PROGRAM);
-                    signOff(error, error == 0);
+                    {                
+                        error = txPasswd(mPasswordFileName);
+                        bool passwd = error != 0;
+                        if(error == 0)
+                            error = programTIText(infile, ACTION_PROGRAM);
+                        signOff(error, passwd);
+                    }
                 }
+            }
+            finally
+            {
+                // A serial read or write that throws still leaves the port closed.
+                comDone();
             }
             // If InitComm fails, mTimeStarts still holds its previous value, or the default on
             // first use, so the logged time is not meaningful.
@@ -157,18 +166,27 @@ namespace TALNOVIO
             int error = 0;
             mFileName = fileName;
             error = InitComm(portName);
-            if(error == 0)
+            try
             {
-                bslReset(true);
-                mTimeStarts = DateTime.Now;
-                error = MassErase();
                 if(error == 0)
                 {
-                    error = txPasswd(mPasswordFileName);
+                    bslReset(true);
+                    mTimeStarts = DateTime.Now;
+                    error = MassErase();
                     if(error == 0)
-                        error = programTIText(fileName, ACTION_PROGRAM);
-                    signOff(error, error == 0);
+                    {
+                        error = txPasswd(mPasswordFileName);
+                        bool passwd = error != 0;
+                        if(error == 0)
+                            error = programTIText(fileName, ACTION_PROGRAM);
+                        signOff(error, passwd);
+                    }
                 }
+            }
+            finally
+            {
+                // A serial read or write that throws still leaves the port closed.
+                comDone();
             }
             TimeSpan dt = DateTime.Now.Subtract(mTimeStarts);
             LogMessage("Program time: " + dt.TotalSeconds.ToString("F2") + " seconds.", error);
@@ -211,7 +229,7 @@ namespace TALNOVIO
             catch (Exception ex)
             {
                 error = ERR_OPEN_COMM;
-                mErrorMessage.Append("InitComm: " + ex.Message);
+                mErrorMessage.Clear().Append("InitComm: " + ex.Message);
                 LogMessage(mErrorMessage.ToString(), error);
                 // mPort was already assigned before any call that can throw after construction, so
                 // the IsOpen check only skips closing a port that never opened.
