@@ -446,7 +446,7 @@ namespace QSBFirmwareUpdater
             dlgOpenFile.Title = "Open QSB Firmware File";
             // Starts from the folder of the current path. The file itself is checked with
             // File.Exists when downloading.
-            dlgOpenFile.InitialDirectory = Path.GetFullPath(txtFirmwareFile.Text);
+            dlgOpenFile.InitialDirectory = Path.GetDirectoryName(Path.GetFullPath(txtFirmwareFile.Text));
             dlgOpenFile.Filter = QSB_FIRMWARE_FILTER;
             dlgOpenFile.RestoreDirectory = true;
             dlgOpenFile.FileName = QSB_FIRMWARE_FILE;
@@ -642,8 +642,9 @@ namespace QSBFirmwareUpdater
                     Log("Caught exception to attempting to download firmware. " + ex.Message);
                 }
 
-                // Both labels are parsed as whole numbers here.
-                lblFirmwareStatus.Text = (Int32.Parse(lblVersion.Text) >= Int32.Parse(lblUpdateQSBToVersion.Text)) ? 
+                // Both labels are parsed as whole numbers here. An unknown version leaves the
+                // status blank.
+                lblFirmwareStatus.Text = (lblVersion.Text == "?") ? "" : (Int32.Parse(lblVersion.Text) >= Int32.Parse(lblUpdateQSBToVersion.Text)) ? 
                     QSB_FIRMWARE_ALREADY_UPDATED : QSB_FIRMWARE_AVAILABLE_FOR_UPDATE;
 
                 // restore UI and cursor
@@ -1044,7 +1045,11 @@ namespace QSBFirmwareUpdater
 
         void mEventWatcher_EventArrived(object sender, EventArrivedEventArgs e)
         {
-            mEvents.Enqueue(e);
+            // The listener thread dequeues at the same time.
+            lock (mEvents)
+            {
+                mEvents.Enqueue(e);
+            }
         }
 
         // This a workder thread that processes hardware events for us.
@@ -1062,7 +1067,11 @@ namespace QSBFirmwareUpdater
                 {
                     string[]                portsAdded;
                     string[]                portsRemoved;
-                    EventArrivedEventArgs   arrivedEvent = mEvents.Dequeue();
+                    EventArrivedEventArgs   arrivedEvent;
+                    lock (mEvents)
+                    {
+                        arrivedEvent = mEvents.Dequeue();
+                    }
 
                     // TargetInstance is the Win32_USBControllerDevice that changed, and its
                     // Dependent property names the attached device.
@@ -1406,8 +1415,12 @@ namespace QSBFirmwareUpdater
                 // if the thread is still running...
                 if ( mThreadedListener.IsAlive )
                 {
-                    // wait for the thread to finish.
-                    mThreadedListener.Join();
+                    // wait for the thread to finish, serving any call it is making to this form
+                    // meanwhile.
+                    while (!mThreadedListener.Join(10))
+                    {
+                        Application.DoEvents();
+                    }
                     mThreadedListener = null;
                 }
             }

@@ -585,8 +585,10 @@ namespace QSBFirmwareUpdater
                   }
 
                   mModel = "Incorrect baud rate";
-                  // Reopens the port at the toggled rate and repeats the whole sequence.
+                  // Reopens the port at the toggled rate and repeats the whole sequence, which
+                  // leaves nothing more to do here.
                   Connect();          // Recursive call to try other baud rate.
+                  return;
                 }
                 else
                 {
@@ -859,11 +861,15 @@ namespace QSBFirmwareUpdater
 
       string response = String.Empty;
       // The command is 'R' plus a two-digit hex register number, for example "R0F".
-      SendReceive("R" + regIndex.ToString("X2"), ref response);
+      // No reply on an open port is a failure, not a value of 0. A closed port still reads 0.
+      if (!SendReceive("R" + regIndex.ToString("X2"), ref response) && IsOpen)
+      {
+        throw new TimeoutException("No reply to R" + regIndex.ToString("X2") + ".");
+      }
       response = response.Replace(" ", "");
 
       // Extract and return the 8 hex characters immediately following the first three characters.
-      if (response.Length > 3)
+      if (response.Length >= REPLY_LENGTH_WITHOUT_TIMESTAMP)
       {
         // Spaces from spaceBetweenFields are removed first, so the value is always at offset 3.
         return UInt32.Parse(response.Substring(3, 8), System.Globalization.NumberStyles.AllowHexSpecifier);
@@ -932,7 +938,7 @@ namespace QSBFirmwareUpdater
             String[] tokens = response.Split(' ');
             // A reply that is one of the device error words still counts as delivered, so callers
             // do not treat it as a lost transaction.
-            success = "EDIVIDE,EPOT,EQUAD,ESWITCH".Contains(tokens[0]);
+            success = new[] { "EDIVIDE", "EEPOT", "EQUAD", "ESWITCH" }.Contains(tokens[0]);
           }
         }
       }
@@ -1091,7 +1097,9 @@ namespace QSBFirmwareUpdater
 
       // The dialog result is ignored, so a cancelled dialog still returns the form's
       // SerialProductVersion.
-      return productAndSerial.SerialProductVersion;
+      uint serialProductVersion = productAndSerial.SerialProductVersion;
+      productAndSerial.Dispose();
+      return serialProductVersion;
     }
 
     #region Baud rate related methods

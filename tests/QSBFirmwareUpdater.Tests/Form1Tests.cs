@@ -128,6 +128,13 @@ namespace QSBFirmwareUpdater.Tests
                 runner.OnUi(() => ports.SelectedItem = port);
                 Assert.Contains("Firmware download override has been enabled.", runner.Log());
 
+                // Canceling the prompt leaves the window as it was.
+                runner.Form.BeginInvoke(new MethodInvoker(update.PerformClick));
+                runner.Answer("Update QSB Firmware", DialogResult.OK);
+                runner.Answer("Product Type and Serial Number", DialogResult.Cancel);
+                Assert.True(runner.WaitForLog("Unable to determine Model and Serial Number. Firmware update canceled."));
+                Assert.True(runner.OnUi(() => ports.Enabled && update.Enabled));
+
                 runner.Form.BeginInvoke(new MethodInvoker(update.PerformClick));
                 runner.Answer("Update QSB Firmware", DialogResult.OK);
                 runner.Answer("Product Type and Serial Number", DialogResult.OK, dialog =>

@@ -47,6 +47,18 @@ namespace QSBFirmwareUpdater.Tests
         }
 
         [Fact]
+        public void ReadConfigFailsWhenTheBoardDoesNotAnswer()
+        {
+            // A board without firmware answers no register command.
+            using (new Board(Port, "QSB-M", "000000FF"))
+            using (QSB qsb = new QSB(null) { PortName = Port })
+            {
+                qsb.Open();
+                Assert.False(qsb.ReadConfig());
+            }
+        }
+
+        [Fact]
         public void WriteConfigSavesWhatReadConfigRead()
         {
             using (new Board(Port, "QSB-M", "0007B40B"))
