@@ -147,17 +147,16 @@ namespace TALNOVIO
                         signOff(error, passwd);
                     }
                 }
+                // If InitComm fails, mTimeStarts still holds its previous value, or the default on
+                // first use, so the logged time is not meaningful.
+                TimeSpan dt = DateTime.Now.Subtract(mTimeStarts);
+                LogMessage("Program time: " + dt.TotalSeconds.ToString("F2") + " seconds.", error);
             }
             finally
             {
                 // A serial read or write that throws still leaves the port closed.
                 comDone();
             }
-            // If InitComm fails, mTimeStarts still holds its previous value, or the default on
-            // first use, so the logged time is not meaningful.
-            TimeSpan dt = DateTime.Now.Subtract(mTimeStarts);
-            LogMessage("Program time: " + dt.TotalSeconds.ToString("F2") + " seconds.", error);
-            comDone();
             return error;
         }
 
@@ -182,15 +181,14 @@ namespace TALNOVIO
                         signOff(error, passwd);
                     }
                 }
+                TimeSpan dt = DateTime.Now.Subtract(mTimeStarts);
+                LogMessage("Program time: " + dt.TotalSeconds.ToString("F2") + " seconds.", error);
             }
             finally
             {
                 // A serial read or write that throws still leaves the port closed.
                 comDone();
             }
-            TimeSpan dt = DateTime.Now.Subtract(mTimeStarts);
-            LogMessage("Program time: " + dt.TotalSeconds.ToString("F2") + " seconds.", error);
-            comDone();
             return error;
         }
 
