@@ -266,7 +266,7 @@ namespace QSBFirmwareUpdater
             this.optUpgradeFirmwareFromEmbeddedQSBFile.TabStop = true;
             this.optUpgradeFirmwareFromEmbeddedQSBFile.Text = "To QSB Version: ";
             this.optUpgradeFirmwareFromEmbeddedQSBFile.UseVisualStyleBackColor = true;
-            this.optUpgradeFirmwareFromEmbeddedQSBFile.CheckedChanged += new System.EventHandler(this.optUpgradeFirmwareFromWebsite_CheckedChanged);
+            this.optUpgradeFirmwareFromEmbeddedQSBFile.CheckedChanged += new System.EventHandler(this.optUpgradeFirmwareFromEmbeddedQSBFile_CheckedChanged);
             // 
             // btnLocateFirmware
             // 

@@ -102,9 +102,9 @@ namespace QSBFirmwareUpdater
             {
                 optUpgradeFirmwareFromFile.Checked = true;
             }
-            string[] pcbVersion = GetAssemblyVersion().Split('.');
-            lblUpdateEDIVIDEToVersion.Text = pcbVersion[0];
-            lblUpdateEQUADToVersion.Text = pcbVersion[1];
+            string[] assemblyVersion = GetAssemblyVersion().Split('.');
+            lblUpdateEDIVIDEToVersion.Text = assemblyVersion[0];
+            lblUpdateEQUADToVersion.Text = assemblyVersion[1];
             string[] version = Application.ProductVersion.Split('.');
             lblUpdateQSBToVersion.Text = version[3];
 
@@ -340,11 +340,11 @@ namespace QSBFirmwareUpdater
                 {
                     mLastMessagedAdded = message;
                     EventLogList.Items.Add(message);
-                    int m_VisibleItemsCount = EventLogList.Height / EventLogList.ItemHeight;
+                    int visibleItemsCount = EventLogList.Height / EventLogList.ItemHeight;
                     // Keeps the newest line at the bottom of the view. For example, a height of
                     // 173 with an item height of 13 gives 13 visible rows, so with 20 items
                     // TopIndex becomes 7.
-                    EventLogList.TopIndex = EventLogList.Items.Count - m_VisibleItemsCount;
+                    EventLogList.TopIndex = EventLogList.Items.Count - visibleItemsCount;
                 }
 
                 // force redraw
@@ -411,7 +411,7 @@ namespace QSBFirmwareUpdater
             TestReadyToDownload();
         }
 
-        private void optUpgradeFirmwareFromWebsite_CheckedChanged(object sender, EventArgs e)
+        private void optUpgradeFirmwareFromEmbeddedQSBFile_CheckedChanged(object sender, EventArgs e)
         {
             // Attached to the embedded QSB option. It acts when that option gives way to the file
             // option, and TestReadyToDownload then re-enables what applies.
@@ -467,7 +467,7 @@ namespace QSBFirmwareUpdater
             // timer1 is stopped above because its Tick can still run while the confirmation box
             // and the update pump messages, and it would start this handler again.
             string firmware = txtFirmwareFile.Text;
-            string[] tmp = GetAssemblyVersion().Split('.');
+            string[] assemblyVersion = GetAssemblyVersion().Split('.');
 
             if (optUpgradeFirmwareFromEmbeddedQSBFile.Checked)
             {
@@ -479,13 +479,13 @@ namespace QSBFirmwareUpdater
             {
                 // Built from the first assembly version part padded to two digits, e.g. 3 becomes
                 // QSB_EDIVIDE_firmware_03.txt.
-                firmware = "Embedded QSB_EDIVIDE_firmware_" + tmp[0].PadLeft(2, '0') + ".txt";
+                firmware = "Embedded QSB_EDIVIDE_firmware_" + assemblyVersion[0].PadLeft(2, '0') + ".txt";
             }
             else if (optUpgradeFirmwareFromEmbeddedEQUADFile.Checked)
             {
                 // Built from the second assembly version part, the one shown, padded to two digits,
                 // e.g. 7 becomes QSB_EQUAD_firmware_07.txt.
-                firmware = "Embedded QSB_EQUAD_firmware_" + tmp[1].PadLeft(2, '0') + ".txt";
+                firmware = "Embedded QSB_EQUAD_firmware_" + assemblyVersion[1].PadLeft(2, '0') + ".txt";
             }
 
             if (MessageBox.Show(this, "Click OK to proceed with updating QSB firmware.\n\nSource File: " + firmware +
@@ -1053,10 +1053,10 @@ namespace QSBFirmwareUpdater
         }
 
         // This a workder thread that processes hardware events for us.
-        private void ProcessHardwareEvents(object objDeviceManager)
+        private void ProcessHardwareEvents(object objForm)
         {
             // The argument is the owning form
-            Form1 form = (Form1)objDeviceManager;
+            Form1 form = (Form1)objForm;
 
             // Leave only when the form signals shutdown
             while (form.mKeepThreadRunning)
