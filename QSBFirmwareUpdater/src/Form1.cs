@@ -283,8 +283,7 @@ namespace QSBFirmwareUpdater
 
                 if (cbPorts.Items.Count > 0)
                 {
-                    int portCount = cbPorts.Items.Count;
-                    Log(portCount.ToString() + " available COM ports.");
+                    Log(cbPorts.Items.Count.ToString() + " available COM ports.");
                     // A single port is selected at once, which opens it through
                     // cbPorts_SelectedIndexChanged. With several ports, the user chooses.
                     if (cbPorts.Items.Count == 1)
@@ -724,9 +723,7 @@ namespace QSBFirmwareUpdater
 
             // This runs whether or not the download succeeded, so the returned value only says
             // whether the board could be reopened. The caller restores settings on that basis.
-            bool success = ReopenDevice(serialProductVersion);
-
-            return success;
+            return ReopenDevice(serialProductVersion);
         }
 
         bool UpgradeQSB(string firmwareFile, string comPort, uint serialProductVersion)
@@ -759,9 +756,7 @@ namespace QSBFirmwareUpdater
                 Log("Caught exception in UpgradeQSB() " + ex.Message);
             }
 
-            bool success = ReopenDevice(serialProductVersion);
-
-            return success;
+            return ReopenDevice(serialProductVersion);
         }
 
         /// <summary>
@@ -861,7 +856,7 @@ namespace QSBFirmwareUpdater
                             if (MyFTDI.SetBitMode(0x00, 0x20) == FTD2XX_NET.FTDI.FT_STATUS.FT_OK)
                             {
                                 // derive the PCB version from the pin states
-                                rval = (int)(0x07 - (pinStates & 0x07));
+                                rval = 0x07 - (pinStates & 0x07);
                             }
                         }
                     }

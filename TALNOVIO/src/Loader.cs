@@ -128,21 +128,21 @@ namespace TALNOVIO
         /// </summary>
         public int Download(string portName, StreamReader infile)
         {
-            int error = 0;
+            int error = ERR_NONE;
             mFileName = "Embedded Resource File";
             error = InitComm(portName);
             try
             {
-                if(error == 0)
+                if(error == ERR_NONE)
                 {
                     bslReset(true);
                     mTimeStarts = DateTime.Now;
                     error = MassErase();
-                    if(error == 0)
+                    if(error == ERR_NONE)
                     {                
                         error = txPasswd(mPasswordFileName);
-                        bool passwd = error != 0;
-                        if(error == 0)
+                        bool passwd = error != ERR_NONE;
+                        if(error == ERR_NONE)
                             error = programTIText(infile, ACTION_PROGRAM);
                         signOff(error, passwd);
                     }
@@ -162,21 +162,21 @@ namespace TALNOVIO
 
         public int Download(string portName, string fileName)
         {
-            int error = 0;
+            int error = ERR_NONE;
             mFileName = fileName;
             error = InitComm(portName);
             try
             {
-                if(error == 0)
+                if(error == ERR_NONE)
                 {
                     bslReset(true);
                     mTimeStarts = DateTime.Now;
                     error = MassErase();
-                    if(error == 0)
+                    if(error == ERR_NONE)
                     {
                         error = txPasswd(mPasswordFileName);
-                        bool passwd = error != 0;
-                        if(error == 0)
+                        bool passwd = error != ERR_NONE;
+                        if(error == ERR_NONE)
                             error = programTIText(fileName, ACTION_PROGRAM);
                         signOff(error, passwd);
                     }
@@ -206,7 +206,7 @@ namespace TALNOVIO
                 mPort.PortName = portName;
                 mPort.ReadTimeout = 0;
                 mPort.Open();
-                mPort.WriteTimeout = (System.IO.Ports.SerialPort.InfiniteTimeout);
+                mPort.WriteTimeout = SerialPort.InfiniteTimeout;
                 // Mono's SerialPort does not implement these two (NotImplementedException); its
                 // defaults serve there.
                 if (Type.GetType("Mono.Runtime") == null)
@@ -375,7 +375,7 @@ namespace TALNOVIO
 
         private void delay(int timeInMilliseconds)
         {
-            System.Threading.Thread.Sleep(timeInMilliseconds);
+            Thread.Sleep(timeInMilliseconds);
         }
 
         /// <summary>
@@ -642,10 +642,10 @@ namespace TALNOVIO
 
         private int txPasswd(string passwdFile)
         {
-            int error = 0;
+            int error = ERR_NONE;
             if (passwdFile == null)
             {
-                LogMessage("Transmit standard password...", 0);
+                LogMessage("Transmit standard password...", ERR_NONE);
                 // The default password is 32 bytes of 0xFF sent to 0xFFE0. BSL_SPEED happens to
                 // equal 32 and is used only as that count.
                 for (int i = 0; i < BSL_SPEED; i++)
@@ -655,7 +655,7 @@ namespace TALNOVIO
             }
             else
             {
-                LogMessage("Transmit PSW file " + passwdFile + "...", 0);
+                LogMessage("Transmit PSW file " + passwdFile + "...", ERR_NONE);
                 error = programTIText(passwdFile, ACTION_PASSWD);
             }
             return error;
@@ -688,9 +688,9 @@ namespace TALNOVIO
                 case ERR_NONE:
                     {
                         if ((toDo & toDoList.Program) == toDoList.Program)
-                            LogMessage("Programming completed.", 0);
+                            LogMessage("Programming completed.", ERR_NONE);
                         else if ((toDo & toDoList.Verify) == toDoList.Verify)
-                            LogMessage("Verification successful.", 0);
+                            LogMessage("Verification successful.", ERR_NONE);
                         break;
                     }
                 case ERR_BSL_SYNC:
@@ -883,7 +883,7 @@ namespace TALNOVIO
 
             // Reaching here with no error recorded means the reply was unexpected or out of
             // sequence. It is reported as a general communication error, not as success.
-            if (lastError == 0)
+            if (lastError == ERR_NONE)
                 return lastError = ERR_COM;
 
             return lastError;
