@@ -780,7 +780,7 @@ namespace QSBFirmwareUpdater
     private uint GetReply(TransactionType type, Register register, out bool success)
     {
       // Returns 0 when no matching reply arrives; check success and not the value.
-      uint index = 0;
+      uint registerValue = 0;
       success = false;
 
       try
@@ -829,7 +829,7 @@ namespace QSBFirmwareUpdater
                   (value[0] == 'w' && type == TransactionType.Write)) &&
                   Byte.Parse(value.Substring(1, 2), System.Globalization.NumberStyles.AllowHexSpecifier) == (byte)register)
               {
-                index = UInt32.Parse(value.Substring(3, 8), System.Globalization.NumberStyles.AllowHexSpecifier);
+                registerValue = UInt32.Parse(value.Substring(3, 8), System.Globalization.NumberStyles.AllowHexSpecifier);
                 success = true;
               }
 
@@ -846,7 +846,7 @@ namespace QSBFirmwareUpdater
         PostMessage("Caught exception in ReadRegister(): " + ex.Message);
       }
 
-      return index;
+      return registerValue;
     }
 
     /// <summary>
